@@ -1,0 +1,73 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+
+internal static class SumatraPrinter
+{
+    /// <summary>
+    /// Returns false with a message in error on any failure and never throws.
+    /// </summary>
+    public static bool PrintPdf(string pdfPath, string printerName, out string? error)
+    {
+        error = null;
+
+        string exeDir = AppContext.BaseDirectory;
+        // The viewer is expected in the application's base directory, not the working directory.
+        string sumatra = Path.Combine(exeDir, "SumatraPDF.exe");
+        if (!File.Exists(sumatra))
+        {
+            error = "SumatraPDF.exe fehlt neben der EXE.";
+            return false;
+        }
+        if (!File.Exists(pdfPath))
+        {
+            error = "PDF Datei fehlt: " + pdfPath;
+            return false;
+        }
+
+        try
+        {
+            var psi = new ProcessStartInfo
+            {
+                FileName = sumatra,
+                UseShellExecute = false,
+                CreateNoWindow = true,
+                WindowStyle = ProcessWindowStyle.Hidden
+            };
+            // ArgumentList quotes each item, so printer names and paths with spaces arrive as
+            // single arguments.
+            psi.ArgumentList.Add("-print-to");
+            // A null printer name is passed as an empty argument instead of being dropped, which
+            // keeps the argument order intact.
+            psi.ArgumentList.Add(printerName ?? "");
+            psi.ArgumentList.Add("-silent");
+            psi.ArgumentList.Add(pdfPath);
+
+            using var p = Process.Start(psi);
+            if (p == null) { error = "Sumatra Prozess konnte nicht gestartet werden."; return false; }
+
+            // Waits at most 60 seconds, then kills the whole process tree so no hidden viewer
+            // remains.
+            if (!p.WaitForExit(60000))
+            {
+                try { p.Kill(true); } catch { }
+                error = "Sumatra Timeout (60s).";
+                return false;
+            }
+
+            // Any nonzero exit code counts as a failed print.
+            if (p.ExitCode != 0)
+            {
+                error = "Sumatra ExitCode=" + p.ExitCode;
+                return false;
+            }
+
+            return true;
+        }
+        catch (Exception ex)
+        {
+            error = ex.Message;
+            return false;
+        }
+    }
+}
