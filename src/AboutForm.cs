@@ -32,7 +32,7 @@ internal sealed class AboutForm : Form
             ColorTop = Color.FromArgb(18, 55, 123), ColorBottom = Color.FromArgb(45, 125, 245) };
         shell.Controls.Add(hero);
 
-        var title = new Label { AutoSize = true, Left = 24, Top = 22, Text = "ERP Printer Agent by QUATAZA Service", Font = new Font("Segoe UI Semibold", 15f, FontStyle.Bold), ForeColor = Color.White, BackColor = Color.Transparent };
+        var title = new Label { AutoSize = true, Left = 24, Top = 22, Text = AppMeta.ProductName, Font = new Font("Segoe UI Semibold", 15f, FontStyle.Bold), ForeColor = Color.White, BackColor = Color.Transparent };
         hero.Controls.Add(title);
         var sub = new Label { AutoSize = true, Left = 24, Top = 58, Text = "Business Print Agent für ERP-Workflows", Font = new Font("Segoe UI", 10f), ForeColor = Color.FromArgb(226, 236, 255), BackColor = Color.Transparent };
         hero.Controls.Add(sub);
@@ -49,9 +49,9 @@ internal sealed class AboutForm : Form
             Font = new Font("Segoe UI", 10f),
             Text =
                 "Software Infos\r\n\r\n" +
-                "QUATAZA Service\r\n" +
-                "GarteVio\r\n" +
-                "www.melnora.de\r\n\r\n" +
+                $"{AppMeta.Company}\r\n" +
+                $"{AppMeta.Author}\r\n" +
+                $"{AppMeta.Website}\r\n\r\n" +
                 $"Version: {Application.ProductVersion}\r\n" +
                 $"EXE: {AutoStart.GetExePath()}\r\n" +
                 $"Config: {AgentConfig.ConfigPath}\r\n" +

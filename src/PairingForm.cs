@@ -1,5 +1,6 @@
 using System.Diagnostics;
 using System.Drawing.Drawing2D;
+using System.Runtime.InteropServices;
 using System.Text.Json;
 using System.Windows.Forms;
 
@@ -144,7 +145,7 @@ internal sealed class PairingForm : Form
 
         var lblSectionTitle = new Label
         {
-            Text = "Verbindung & Konfiguration",
+            Text = "Verbindung && Konfiguration",
             AutoSize = true,
             Left = 0,
             Top = 0,
@@ -421,9 +422,16 @@ internal sealed class PairingForm : Form
         tb.BorderStyle = BorderStyle.FixedSingle;
         tb.BackColor = Color.White;
         tb.ForeColor = Color.FromArgb(24, 24, 24);
-        tb.PlaceholderText = placeholder;
+        // The placeholder is the box's Win32 cue banner; where that is not available no hint
+        // shows.
+        try { SendMessage(tb.Handle, EM_SETCUEBANNER, IntPtr.Zero, placeholder); } catch { }
         parent.Controls.Add(tb);
     }
+
+    private const int EM_SETCUEBANNER = 0x1501;
+
+    [DllImport("user32.dll", CharSet = CharSet.Unicode)]
+    private static extern IntPtr SendMessage(IntPtr hWnd, int msg, IntPtr wParam, string lParam);
 }
 
 internal static class UiStyle

@@ -32,25 +32,20 @@ internal static class SumatraPrinter
                 FileName = sumatra,
                 UseShellExecute = false,
                 CreateNoWindow = true,
-                WindowStyle = ProcessWindowStyle.Hidden
+                WindowStyle = ProcessWindowStyle.Hidden,
+                // Each value is put in double quotes, so printer names and paths with spaces
+                // arrive as single arguments. A null printer name is passed as an empty argument
+                // instead of being dropped, which keeps the argument order intact.
+                Arguments = $"-print-to \"{printerName ?? ""}\" -silent \"{pdfPath}\""
             };
-            // ArgumentList quotes each item, so printer names and paths with spaces arrive as
-            // single arguments.
-            psi.ArgumentList.Add("-print-to");
-            // A null printer name is passed as an empty argument instead of being dropped, which
-            // keeps the argument order intact.
-            psi.ArgumentList.Add(printerName ?? "");
-            psi.ArgumentList.Add("-silent");
-            psi.ArgumentList.Add(pdfPath);
 
             using var p = Process.Start(psi);
             if (p == null) { error = "Sumatra Prozess konnte nicht gestartet werden."; return false; }
 
-            // Waits at most 60 seconds, then kills the whole process tree so no hidden viewer
-            // remains.
+            // Waits at most 60 seconds, then kills the process so no hidden viewer remains.
             if (!p.WaitForExit(60000))
             {
-                try { p.Kill(true); } catch { }
+                try { p.Kill(); } catch { }
                 error = "Sumatra Timeout (60s).";
                 return false;
             }
