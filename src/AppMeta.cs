@@ -1,7 +1,3 @@
-using System.Drawing.Drawing2D;
-using System.Drawing.Printing;
-using System.Windows.Forms;
-
 internal enum AgentState { NotConnected, Online, Printing, Busy, Error }
 internal static class AppMeta
 {
