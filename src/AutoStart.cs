@@ -22,7 +22,7 @@ internal static class AutoStart
         if (key == null) throw new Exception("Registry Run-Key konnte nicht geöffnet/erstellt werden.");
 
         // Quoted so a path containing spaces is read as one command.
-        if (enable) key.SetValue("ERPPrinterAgent", $"\"{exe}\"");
+        if (enable) key.SetValue(AppMeta.RunValueName, $"\"{exe}\"");
         else Remove();
     }
 
@@ -30,6 +30,6 @@ internal static class AutoStart
     {
         using var key = Registry.CurrentUser.OpenSubKey(RunKey, true) ?? Registry.CurrentUser.CreateSubKey(RunKey, true);
         if (key == null) return;
-        if (key.GetValue("ERPPrinterAgent") != null) key.DeleteValue("ERPPrinterAgent", false);
+        if (key.GetValue(AppMeta.RunValueName) != null) key.DeleteValue(AppMeta.RunValueName, false);
     }
 }

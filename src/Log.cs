@@ -4,10 +4,7 @@ using System.Text;
 
 internal static class Log
 {
-    /// <summary>
-    /// The same folder as AgentConfig.AppDir plus "logs", built separately.
-    /// </summary>
-    public static string LogDir => Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "QUATAZA", "ErpPrinterAgent", "logs");
+    public static string LogDir => Path.Combine(AgentConfig.AppDir, "logs");
     private static string LogFile => Path.Combine(LogDir, "agent.log");
 
     public static void Info(string msg) => Write("INFO", msg);
