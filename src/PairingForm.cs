@@ -1,7 +1,6 @@
 using System.Diagnostics;
 using System.Drawing.Drawing2D;
 using System.Runtime.InteropServices;
-using System.Text.Json;
 using System.Windows.Forms;
 
 internal sealed class PairingForm : Form
@@ -264,9 +263,9 @@ internal sealed class PairingForm : Form
             Text =
                 "Software Infos\r\n" +
                 "\r\n" +
-                "Nordlicht Systems\r\n" +
-                "Max Beispiel\r\n" +
-                "www.nordlicht-systems.example\r\n" +
+                AppMeta.Company + "\r\n" +
+                AppMeta.Author + "\r\n" +
+                AppMeta.Website + "\r\n" +
                 "\r\n" +
                 "Version: " + Application.ProductVersion
         };
@@ -323,7 +322,7 @@ internal sealed class PairingForm : Form
 
         var footerLabel = new Label
         {
-            Text = "Nordlicht Systems · ERP Printer Agent by Nordlicht Systems",
+            Text = $"{AppMeta.Company} · {AppMeta.ProductName}",
             AutoSize = true,
             Left = 0,
             Top = 18,
