@@ -64,7 +64,7 @@ internal sealed class AboutForm : Form
         // 120-wide button, and 60 from the bottom leaves 20 below the 40-high button.
         var btnOk = new Button { Text = "Schließen", Width = 120, Height = 40, Left = shell.Width - 144, Top = shell.Height - 60 };
         UiStyle.StyleSecondaryButton(btnOk);
-        btnOk.Click += (object? _, EventArgs __) => Close();
+        btnOk.Click += (_, _) => Close();
         shell.Controls.Add(btnOk);
 
         // The same button is both accept and cancel, so Enter and Escape both close the dialog.

@@ -15,10 +15,9 @@ internal static class PrinterDiscovery
         string defaultName = "";
         try
         {
-            var ds = new PrinterSettings();
             // If the default printer cannot be read, the empty name matches no printer, so none is
             // flagged default.
-            defaultName = ds.PrinterName ?? "";
+            defaultName = new PrinterSettings().PrinterName ?? "";
         }
         catch { }
 

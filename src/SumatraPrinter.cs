@@ -11,9 +11,8 @@ internal static class SumatraPrinter
     {
         error = null;
 
-        string exeDir = AppContext.BaseDirectory;
         // The viewer is expected in the application's base directory, not the working directory.
-        string sumatra = Path.Combine(exeDir, "SumatraPDF.exe");
+        string sumatra = Path.Combine(AppContext.BaseDirectory, "SumatraPDF.exe");
         if (!File.Exists(sumatra))
         {
             error = "SumatraPDF.exe fehlt neben der EXE.";
